@@ -557,14 +557,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
+                // Clearing the reference means a later CloseDialog returns false, because the
+                // box has already been answered.
+                _msgBoxCtrl = null;
                 // Buttons are told apart by their text. Index 0 holds the confirm text set in
                 // _Init, and any other button counts as cancel.
                 if (e.ButtonText == _btnTexts[0])
                 {
                     string newTarget = e.State as string;
-                    // Clearing the reference means a later CloseDialog returns false, because the
-                    // box has already been answered.
-                    _msgBoxCtrl = null;
                     if (newTarget != null)
                     {
                         _checkMark = e.CheckMark;
@@ -758,6 +758,31 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             catch (System.Exception ex)
             {
                 ExceptionHelp.HandleException(this, "_answerExtAxisNotActive", ex);
+            }
+        }
+
+        private void _answerExtAxisNotActiveAll(
+            Object sender,
+            MessageBoxEventArgs e)
+        {
+            try
+            {
+                if (e.DialogResult == DialogResult.Yes)
+                {
+                    // Answering Yes repeats the modification of all positions with external axes
+                    // not used.
+                    _modPosAll(
+                        ModPosExternalAxis.NotUsed);
+                }
+                else
+                {
+                    _onClosingOfThis(null, null);
+                }
+
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHelp.HandleException(this, "_answerExtAxisNotActiveAll", ex);
             }
         }
 
@@ -1099,6 +1124,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 using (Rapid rap = new Rapid())
                 {
                     rap.ModifyAllPositions(checkExtAxis);
+                    _onClosingOfThis(null, null);
                 }
                 
             }
@@ -1110,7 +1136,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 if (ex.HResult == (int)ReturnCodeRobAPI.scMpExtAxisNotActive)
                 {
-                    GTPUMessageBox.Show(_parent, _answerExtAxisNotActive,
+                    GTPUMessageBox.Show(_parent, _answerExtAxisNotActiveAll,
                                    string.Format(
                                    ((ResourceManager)_tpsRM).GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTMSG")),
@@ -1141,11 +1167,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 ExceptionHelp.GenerateException(this, "_modPosAll", e);
             }
-
-            // Closed is raised here on every path through this method, whether ModifyAllPositions
-            // succeeded, failed or an error dialog was just opened. No extra call is needed in the
-            // try block.
-            _onClosingOfThis(null, null);
         }
 
         private bool _hResultOk(int hRes, out string message)

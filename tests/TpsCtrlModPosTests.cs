@@ -94,5 +94,48 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(DialogResult.OK, modPos.DialogResult);
             Assert.Equal(1, _closed);
         }
+
+        [Fact]
+        public void ModPosAllWithExternalAxesNotActiveRetriesAllOnYes()
+        {
+            _task.MotionPointerState = TaskMotionState.Single;
+            _task.MotionPointer = new TextPos(_module, 2, 0, 0);
+            _task.ExternalAxesActive = false;
+            TpsCtrlModPos modPos = _control(2);
+            modPos.ShowMe(_form);
+            _click("Modify");
+            Assert.Equal(0, _closed);
+            _click("Yes");
+            Assert.True(_modified(_module, 0));
+            Assert.Equal(1, _closed);
+        }
+
+        [Fact]
+        public void ModPosAllErrorRaisesClosedOnceTheBoxIsClosed()
+        {
+            _task.MotionPointerState = TaskMotionState.Single;
+            _task.MotionPointer = new TextPos(_module, 2, 0, 0);
+            _task.Tool = "tool1";
+            TpsCtrlModPos modPos = _control(2);
+            modPos.ShowMe(_form);
+            _click("Modify");
+            Assert.Contains(_text("VIEWRCO_TXT_MPWRONGTOOL"), _boxText());
+            Assert.Contains("T_ROB1", _boxText());
+            Assert.Equal(0, _closed);
+            _click("OK");
+            Assert.False(_modified(_module, 0));
+            Assert.Equal(DialogResult.Cancel, modPos.DialogResult);
+            Assert.Equal(1, _closed);
+        }
+
+        [Fact]
+        public void CloseDialogAfterCancelledReplaceFindsNoBox()
+        {
+            TpsCtrlModPos modPos = _control(2);
+            modPos.ModPosOnTargetString(_form, "p20", true);
+            _click("Cancel");
+            Assert.False(modPos.CloseDialog());
+            Assert.Equal(1, _closed);
+        }
     }
 }
