@@ -28,7 +28,7 @@ namespace DRAVEVIO.Robotics.Tps
 
         public static void ReThrowException(object sender, string method, GeneralException e)
         {
-            throw new GeneralException(sender.GetType().Name + "." + method + ": " + e.Message, e.HResult, e);
+            GenerateException(sender, method, e);
         }
 
         /// <summary>
@@ -84,21 +84,19 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         public static void Show(Control parent, MessageBoxEventHandler handler, string text, string caption,
             MessageBoxIcon icon, MessageBoxButtons buttons, object state = null)
         {
+            string[] texts = { "OK" };
+            DialogResult[] results = { DialogResult.OK };
             if (buttons == MessageBoxButtons.YesNo)
             {
-                _show(parent, handler, text, caption, null, false, state, new string[] { "Yes", "No" },
-                    new DialogResult[] { DialogResult.Yes, DialogResult.No });
+                texts = new string[] { "Yes", "No" };
+                results = new DialogResult[] { DialogResult.Yes, DialogResult.No };
             }
             else if (buttons == MessageBoxButtons.OKCancel)
             {
-                _show(parent, handler, text, caption, null, false, state, new string[] { "OK", "Cancel" },
-                    new DialogResult[] { DialogResult.OK, DialogResult.Cancel });
+                texts = new string[] { "OK", "Cancel" };
+                results = new DialogResult[] { DialogResult.OK, DialogResult.Cancel };
             }
-            else
-            {
-                _show(parent, handler, text, caption, null, false, state, new string[] { "OK" },
-                    new DialogResult[] { DialogResult.OK });
-            }
+            _show(parent, handler, text, caption, null, false, state, texts, results);
         }
 
         /// <summary>
