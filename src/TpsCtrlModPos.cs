@@ -1,8 +1,6 @@
 using System;
 using System.Text;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using System.Resources;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps;
@@ -227,9 +225,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // The target text travels as the message box state. _onModifyPosByReplaceText
                     // reads it back from e.State, so it must stay a string.
                     GTPUMessageBox.Show(newParent, _onModifyPosByReplaceText,
-                     string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSWARNING"),
+                     string.Format(_tpsRM.GetString("VIEWRCO_TXT_MODPOSWARNING"),
                      string.Empty),
-                     ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSTITLE"),
+                     _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                      _tpsRM.GetImage("tpu-waringSign32.png"), _btnTexts,
                      out _msgBoxCtrl, _bShowCheckMark, target);
                 }
@@ -265,7 +263,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   int startIndex = _symbolURL.LastIndexOf('/');
                   string exposedObject = _symbolURL.Substring(startIndex + 1);
                   msgBoxOneModPossibleObjects(newParent,
-                      string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSWARNING"),
+                      string.Format(_tpsRM.GetString("VIEWRCO_TXT_MODPOSWARNING"),
                       exposedObject));  
               
               }
@@ -351,7 +349,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                         temp.Append(posi.ModuleInfo.TaskInfo.Name);
                         temp.Append(String.Format(": {0} (",
-                            ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSALLLINE")));
+                            _tpsRM.GetString("VIEWRCO_TXT_MODPOSALLLINE")));
                         temp.Append(posi.StartRow.ToString());
                         temp.Append("): ");
                         temp.Append(objName);
@@ -385,14 +383,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             case 0:
                                 msgBoxNoModPossibleObjects(newParent,
-                                    ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSNO"));
+                                    _tpsRM.GetString("VIEWRCO_TXT_MODPOSNO"));
                                 break;
                             case 1:
                                 _modPos(ModPosExternalAxis.UsedIfSpecified);
                                 break;
                             default:
                                 msgBoxToManyModPossibleObjects(newParent,
-                                    ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSMANY"));
+                                    _tpsRM.GetString("VIEWRCO_TXT_MODPOSMANY"));
                                 break;
                         }
                     }
@@ -467,7 +465,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                         temp.Append(posi.ModuleInfo.TaskInfo.Name);
                         temp.Append(String.Format(": {0} (",
-                            ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSALLLINE")));
+                            _tpsRM.GetString("VIEWRCO_TXT_MODPOSALLLINE")));
                         temp.Append(posi.StartRow.ToString());
                         temp.Append("): ");
                         temp.Append(objName);
@@ -498,16 +496,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             case 0:
                                 msgBoxNoModPossibleObjects(newParent,
-                                    ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSNO"));
+                                    _tpsRM.GetString("VIEWRCO_TXT_MODPOSNO"));
                                 break;
                             case 1:
                                 msgBoxOneModPossibleObjects(newParent,
-                                    string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSWARNING"),
+                                    string.Format(_tpsRM.GetString("VIEWRCO_TXT_MODPOSWARNING"),
                                     _modPossibleObjects[0].Name));
                                 break;
                             default:
                                 msgBoxToManyModPossibleObjects(newParent,
-                                    ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSMANY"));
+                                    _tpsRM.GetString("VIEWRCO_TXT_MODPOSMANY"));
                                 break;
                         }
                     }
@@ -574,9 +572,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     else
                     {
                         GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                            string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"),
+                            string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"),
                             "Could not get new position."),
-                            ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                            _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                             MessageBoxIcon.Hand, MessageBoxButtons.OK);
 
                         _dialogResult = DialogResult.Cancel;
@@ -614,9 +612,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     else
                     {
                         GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                            string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"),
+                            string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"),
                             "Could not get new position."),
-                            ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                            _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                             MessageBoxIcon.Hand, MessageBoxButtons.OK);
 
                         _dialogResult = DialogResult.Cancel;
@@ -847,7 +845,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _dialogResult = DialogResult.Cancel;
 
                 GTPUMessageBox.Show(owner, _onClosingThisHandler, text,
-                  ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSTITLE"),
+                  _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                   MessageBoxIcon.Asterisk, MessageBoxButtons.OK);
 
             }
@@ -865,7 +863,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // The handler chosen in _Init decides whether confirmation modifies by URL or
                 // modifies the single target.
                 GTPUMessageBox.Show(owner, _onModifyPosHandler, text,
-                 ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSTITLE"),
+                 _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                  _tpsRM.GetImage("tpu-waringSign32.png"), _btnTexts,
                  out _msgBoxCtrl, _bShowCheckMark);
             }
@@ -883,8 +881,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // The result is set to Cancel because nothing is modified in this case.
                 _dialogResult = DialogResult.Cancel;
                 GTPUMessageBox.Show(owner, _onClosingThisHandler,
-                 ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSMANY"),
-                 ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSTITLE"),
+                 _tpsRM.GetString("VIEWRCO_TXT_MODPOSMANY"),
+                 _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                  MessageBoxIcon.Asterisk, MessageBoxButtons.OK);
             }
             catch (System.Exception e)
@@ -897,12 +895,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                string temp = ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSALL");
+                string temp = _tpsRM.GetString("VIEWRCO_TXT_MODPOSALL");
                 string finalString = String.Format(temp, text);
                 // Confirmation here is routed straight to _onModifyPosAll, not to the handler
                 // chosen in _Init.
                 GTPUMessageBox.Show(owner, _onModifyPosAll, finalString,
-                    ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSTITLE"),
+                    _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                     _tpsRM.GetImage("tpu-information32.png"), _btnTexts,
                     out _msgBoxCtrl, _bShowCheckMark);
             }
@@ -953,16 +951,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (ex.HResult == (int)ReturnCodeRobAPI.scContextConflictTaskMayBeLost)
                 {
                     GTPUMessageBox.Show(_parent, _onContextConflictMsgClosed,
-                        ((ResourceManager)_tpsRM).GetString("RAPIDEDIT_TXT_PPWILLBELOST"),
-                       ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_ERRMODPOSCAPTION"),
+                        _tpsRM.GetString("RAPIDEDIT_TXT_PPWILLBELOST"),
+                       _tpsRM.GetString("VIEWRCO_TXT_ERRMODPOSCAPTION"),
                        MessageBoxIcon.Asterisk, MessageBoxButtons.OKCancel, newTarget);
                 }
                 else if (!_hResultOk(ex.HResult, out message))
                 {
                     GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                        string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"),
+                        string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"),
                         message),
-                        ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                        _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                         MessageBoxIcon.Hand, MessageBoxButtons.OK);
                 }
                 else
@@ -999,9 +997,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     GTPUMessageBox.Show(_parent, _answerExtAxisNotActiveByUrl,
                                    string.Format(
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTMSG")),
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTTITLE"),
                                    MessageBoxIcon.Question,
                                    MessageBoxButtons.YesNo);
@@ -1009,9 +1007,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 else if (!_hResultOk(ex.HResult, out message))
                 {                 
                      GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                         string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"), 
+                         string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"), 
                          message),
-                         ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                         _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                          MessageBoxIcon.Hand, MessageBoxButtons.OK);        
                 }
                 else
@@ -1047,9 +1045,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     GTPUMessageBox.Show(_parent, _answerExtAxisNotActive,
                                   string.Format(
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTMSG")),
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTTITLE"),
                                    MessageBoxIcon.Question,
                                    MessageBoxButtons.YesNo);
@@ -1065,15 +1063,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     if (_modPosTool == "No" || string.IsNullOrEmpty(_modPosTool))
                     {
                         GTPUMessageBox.Show(_parent, _onUserReply,
-                              ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOS_REPLACETOOL_ERROR_MSG"),
-                              ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                              _tpsRM.GetString("VIEWRCO_TXT_MODPOS_REPLACETOOL_ERROR_MSG"),
+                              _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                               MessageBoxIcon.Hand, MessageBoxButtons.OK);
                     }
                     else
                     {
                         GTPUMessageBox.Show(_parent, _onUserReply,
-                           ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOS_REPLACETOOL_WARNING_MSG"),
-                            ((ResourceManager)_tpsRM).GetString("VIEWFPSYS_TXT_MODPOSWARNING"),
+                           _tpsRM.GetString("VIEWRCO_TXT_MODPOS_REPLACETOOL_WARNING_MSG"),
+                            _tpsRM.GetString("VIEWFPSYS_TXT_MODPOSWARNING"),
                             MessageBoxIcon.Warning, MessageBoxButtons.YesNo);
                     }
                 }
@@ -1085,24 +1083,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     if (_modPosWobj == "No" || string.IsNullOrEmpty(_modPosWobj))
                     {
                         GTPUMessageBox.Show(_parent, _onUserReply,
-                              ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOS_REPLACEWOBJ_ERROR_MSG"),
-                              ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                              _tpsRM.GetString("VIEWRCO_TXT_MODPOS_REPLACEWOBJ_ERROR_MSG"),
+                              _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                               MessageBoxIcon.Hand, MessageBoxButtons.OK);
                     }
                     else
                     {
                         GTPUMessageBox.Show(_parent, _onUserReply,
-                             ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOS_REPLACEWOBJ_WARNING_MSG"),
-                              ((ResourceManager)_tpsRM).GetString("VIEWFPSYS_TXT_MODPOSWARNING"),
+                             _tpsRM.GetString("VIEWRCO_TXT_MODPOS_REPLACEWOBJ_WARNING_MSG"),
+                              _tpsRM.GetString("VIEWFPSYS_TXT_MODPOSWARNING"),
                               MessageBoxIcon.Warning, MessageBoxButtons.YesNo);
                     }
                 }
                 else if (!_hResultOk(ex.HResult, out message))
                 {
                     GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                        string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"),
+                        string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"),
                         message),
-                        ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                        _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                         MessageBoxIcon.Hand, MessageBoxButtons.OK);
                 }
                 else
@@ -1138,9 +1136,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     GTPUMessageBox.Show(_parent, _answerExtAxisNotActiveAll,
                                    string.Format(
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTMSG")),
-                                   ((ResourceManager)_tpsRM).GetString(
+                                   _tpsRM.GetString(
                                    "VIEWRCO_TXT_MPEXTAXDEACTTITLE"),
                                    MessageBoxIcon.Question,
                                    MessageBoxButtons.YesNo);
@@ -1150,12 +1148,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // The task name is taken from the scope set by ActiveRapidScope. The failing
                     // position may belong to another task in the list, yet only this task name is
                     // added to the message.
-                    message += string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPALLERRORTASKNAME"),
+                    message += string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPALLERRORTASKNAME"),
                         _taskinfo.Name);
                     GTPUMessageBox.Show(_parent, _onClosingThisHandler,
-                        string.Format(((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORMSG"), 
+                        string.Format(_tpsRM.GetString("VIEWRCO_TXT_MPERRORMSG"), 
                         message),
-                        ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MPERRORTITLE"),
+                        _tpsRM.GetString("VIEWRCO_TXT_MPERRORTITLE"),
                         MessageBoxIcon.Hand, MessageBoxButtons.OK);
                 }
                 else
@@ -1189,28 +1187,28 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                     case ReturnCodeRobAPI.scMpUrlError:
                         {
-                            message = ((ResourceManager)_tpsRM).GetString(
+                            message = _tpsRM.GetString(
                             "VIEWRCO_TXT_MPURLERROR");
                             result = false;
                             break;
                         }
                     case ReturnCodeRobAPI.scMpTooldataNotMatching:
                         {
-                            message = ((ResourceManager)_tpsRM).GetString(
+                            message = _tpsRM.GetString(
                             "VIEWRCO_TXT_MPWRONGTOOL");
                             result = false;
                             break;
                         }
                     case ReturnCodeRobAPI.scMpWobjdataNotMatching:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPWRONGWOBJ");
                             result = false;
                             break;
                         }
                     case ReturnCodeRobAPI.scMpMecunitNotInLmt:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPMECUNITNOTINLMT");
                             result = false;
                             break;
@@ -1218,7 +1216,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     case ReturnCodeRobAPI.scIllegalPos:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPILLEGALPOS");
                             result = false;
                             break;
@@ -1227,7 +1225,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     //  Display correct error message
                     case ReturnCodeRobAPI.scSymbolNotFound:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPSYMBOLNOTFOUND");
                             result = false;
                             break;
@@ -1235,7 +1233,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     case ReturnCodeRobAPI.scMpObjNotMpable:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPOBJNOTMPABLE");
                             result = false;
                             break;
@@ -1243,7 +1241,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     case ReturnCodeRobAPI.scMpStrategyNotActiveReject:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPNOTACTIVEREJECT");
                             result = false;
                             break;
@@ -1251,7 +1249,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     case ReturnCodeRobAPI.scMpNoTCPRobotActive:
                         {
-                            message =  ((ResourceManager)_tpsRM).GetString(
+                            message =  _tpsRM.GetString(
                             "VIEWRCO_TXT_MPNOACTIVETCPROBOT");
                             result = false;
                             break;
@@ -1299,8 +1297,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 
                 // Handlers compare clicked button texts against these strings, so they must be set
                 // before any dialog is shown.
-                _btnTexts[0] = ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOSOK");
-                _btnTexts[1] = ((ResourceManager)_tpsRM).GetString("COMMON_TXT_CANCEL");
+                _btnTexts[0] = _tpsRM.GetString("VIEWRCO_TXT_MODPOSOK");
+                _btnTexts[1] = _tpsRM.GetString("COMMON_TXT_CANCEL");
                 // The stored return code starts at 0 before any modification runs.
                 _hres = 0;
             }
@@ -1317,8 +1315,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             // No handler is given, so closing this information box triggers nothing further.
             GTPUMessageBox.Show(_parent, null,
-            ((ResourceManager)_tpsRM).GetString("VIEWRCO_TXT_MODPOS_DLG_INFOMSG"),
-            ((ResourceManager)_tpsRM).GetString("COMMON_TXT_INFORMATION"),
+            _tpsRM.GetString("VIEWRCO_TXT_MODPOS_DLG_INFOMSG"),
+            _tpsRM.GetString("COMMON_TXT_INFORMATION"),
             MessageBoxIcon.Asterisk, MessageBoxButtons.OK);
         }
         #endregion
