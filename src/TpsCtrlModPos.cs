@@ -895,11 +895,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                string temp = _tpsRM.GetString("VIEWRCO_TXT_MODPOSALL");
-                string finalString = String.Format(temp, text);
                 // Confirmation here is routed straight to _onModifyPosAll, not to the handler
                 // chosen in _Init.
-                GTPUMessageBox.Show(owner, _onModifyPosAll, finalString,
+                GTPUMessageBox.Show(owner, _onModifyPosAll,
+                    String.Format(_tpsRM.GetString("VIEWRCO_TXT_MODPOSALL"), text),
                     _tpsRM.GetString("VIEWRCO_TXT_MODPOSTITLE"),
                     _tpsRM.GetImage("tpu-information32.png"), _btnTexts,
                     out _msgBoxCtrl, _bShowCheckMark);
