@@ -315,10 +315,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     // The list of every modifiable position is built with one line per position,
                     // in the form "task: label (row): name".
-                    StringBuilder states = new StringBuilder();
+                    StringBuilder lines = new StringBuilder();
                     foreach (TextPos posi in all)
                     {
-                        StringBuilder temp = new StringBuilder();
+                        StringBuilder line = new StringBuilder();
                         string objName = String.Empty;
                         using (Module mod = new Module(posi.ModuleInfo))
                         {
@@ -347,24 +347,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                         }
 
-                        temp.Append(posi.ModuleInfo.TaskInfo.Name);
-                        temp.Append(String.Format(": {0} (",
+                        line.Append(posi.ModuleInfo.TaskInfo.Name);
+                        line.Append(String.Format(": {0} (",
                             _tpsRM.GetString("VIEWRCO_TXT_MODPOSALLLINE")));
-                        temp.Append(posi.StartRow.ToString());
-                        temp.Append("): ");
-                        temp.Append(objName);
+                        line.Append(posi.StartRow.ToString());
+                        line.Append("): ");
+                        line.Append(objName);
 
                         // Keeps each listed line to at most 38 characters. For example, a 50
                         // character line is cut back to its first 35 characters and "..." is
                         // added, giving exactly 38.
-                        if (temp.Length > 38)
+                        if (line.Length > 38)
                         {
-                            temp.Remove(35, temp.Length - 35);
-                            temp.Append("...");
+                            line.Remove(35, line.Length - 35);
+                            line.Append("...");
                         }
 
-                        states.Append(temp);
-                        states.Append("\n");
+                        lines.Append(line);
+                        lines.Append("\n");
                     }
                     // The modification runs right away, with no confirmation dialog.
                     _modPosAll(ModPosExternalAxis.UsedIfSpecified);
@@ -435,10 +435,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         all = rapidTest.GetAllModPossible();
                     }
 
-                    StringBuilder states = new StringBuilder();
+                    StringBuilder lines = new StringBuilder();
                     foreach (TextPos posi in all)
                     {
-                        StringBuilder temp = new StringBuilder();
+                        StringBuilder line = new StringBuilder();
                         string objName = String.Empty;
                         using (Module mod = new Module(posi.ModuleInfo))
                         {
@@ -463,25 +463,25 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                         }
 
-                        temp.Append(posi.ModuleInfo.TaskInfo.Name);
-                        temp.Append(String.Format(": {0} (",
+                        line.Append(posi.ModuleInfo.TaskInfo.Name);
+                        line.Append(String.Format(": {0} (",
                             _tpsRM.GetString("VIEWRCO_TXT_MODPOSALLLINE")));
-                        temp.Append(posi.StartRow.ToString());
-                        temp.Append("): ");
-                        temp.Append(objName);
+                        line.Append(posi.StartRow.ToString());
+                        line.Append("): ");
+                        line.Append(objName);
 
-                        if (temp.Length > 38)
+                        if (line.Length > 38)
                         {
-                            temp.Remove(35, temp.Length - 35);
-                            temp.Append("...");
+                            line.Remove(35, line.Length - 35);
+                            line.Append("...");
                         }
 
-                        states.Append(temp);
-                        states.Append("\n");
+                        lines.Append(line);
+                        lines.Append("\n");
                     }
                     // The user confirms the list, and the actual modification runs in
                     // _onModifyPosAll.
-                    msgBoxModPosAll(newParent, states.ToString());
+                    msgBoxModPosAll(newParent, lines.ToString());
 
                 }
                 else
