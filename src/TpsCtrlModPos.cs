@@ -826,7 +826,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // Answering No clears the stored code, so ModPosErrorCode reads 0. Answering
                     // Yes keeps the mismatch code.
-                    _hres = 0;
+                    _hres = (int)ReturnCodeRobAPI.scNoError;
                     _onClosingOfThis(sender, e);
                 }
             }
@@ -1299,7 +1299,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _btnTexts[0] = _tpsRM.GetString("VIEWRCO_TXT_MODPOSOK");
                 _btnTexts[1] = _tpsRM.GetString("COMMON_TXT_CANCEL");
                 // The stored return code starts at 0 before any modification runs.
-                _hres = 0;
+                _hres = (int)ReturnCodeRobAPI.scNoError;
             }
             catch (System.Exception e)
             {
